@@ -45,7 +45,7 @@ public static class Game
     // Loads the title scene; each loaded scene is built by Build.
     public static void Start()
     {
-        SceneManager.sceneLoaded += scene => Build(scene.name);
+        SceneManager.sceneLoaded += (scene, mode) => Build(scene.name);
         SceneManager.LoadScene("_1Title");
         Engine.Frame();
     }

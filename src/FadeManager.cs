@@ -44,6 +44,7 @@ public class FadeManager : MonoBehaviour
 
         // LoadScene finishes at the end of this frame. The new scene's Start runs while
         // IsTransitioning is still true, which is how _2Bench knows to wait.
+        SceneManager.sceneLoaded += DisableLoadedInput;
         SceneManager.LoadScene(sceneName); // シーン切り替え
 
         yield return StartCoroutine(FadeCoroutine(false)); // 明るくなる
@@ -55,6 +56,13 @@ public class FadeManager : MonoBehaviour
         // added for that transition.
         OnFadeInComplete = null;
         IsTransitioning = false;
+    }
+
+    // The loaded scene's own event system stays off until the fade-in is over.
+    void DisableLoadedInput(Scene scene, LoadSceneMode mode)
+    {
+        SceneManager.sceneLoaded -= DisableLoadedInput;
+        EventSystem.current.enabled = false;
     }
 
     IEnumerator FadeCoroutine(bool fadeOut)

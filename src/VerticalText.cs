@@ -72,7 +72,7 @@ public class VerticalText : MonoBehaviour
             {
                 // Shifts by hoffset, then takes the same space back, so the characters that follow
                 // keep their position.
-                sb.Append($"<space={entry.hoffset}em><voffset={entry.voffset}em>{c}</voffset><space=-{entry.hoffset}em>");
+                sb.Append($"<space={entry.hoffset}em><voffset={entry.voffset}em>{c}</voffset><space={-entry.hoffset}em>");
             }
             else
             {

@@ -18,7 +18,7 @@ public class _1Title : MonoBehaviour
         bgmSource.clip = titleBGM;
         bgmSource.Play();
         // The title voice plays once over the BGM, at the voice volume rather than the SE volume.
-        seSource.PlayOneShot(titleVoice, GameManager.Instance.voiceVolume);
+        seSource.PlayOneShot(titleVoice, PlayerPrefs.GetFloat("VoiceVolume", GameManager.Instance.voiceVolume));
     }
 
     // ボタン共通でSE再生

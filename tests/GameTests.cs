@@ -85,7 +85,7 @@ public class GameTests
         Assert.Equal(("_1Title", 0.5f), (Scene, MathF.Round(fade.fadePanel.color.a, 1)));
         Engine.Run(1.5f);
         Assert.Equal(("_2Bench", 0.5f), (Scene, MathF.Round(fade.fadePanel.color.a, 1)));
-        Assert.True(FadeManager.IsTransitioning);
+        Assert.True(FadeManager.IsTransitioning && !EventSystem.current.enabled);
         Engine.Run(0.8f);
         Assert.False(FadeManager.IsTransitioning || Shown(fade.fadePanel) || !EventSystem.current.enabled);
         Assert.Equal(1, calls);

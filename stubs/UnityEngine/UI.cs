@@ -77,6 +77,8 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.SceneManagement
 {
+    public enum LoadSceneMode { Single }
+
     public struct Scene
     {
         public string name { get; internal set; }
@@ -87,7 +89,7 @@ namespace UnityEngine.SceneManagement
         static string active = "", pending;
 
         // Raised once a scene is loaded, so that the host builds its objects.
-        public static event Action<Scene> sceneLoaded;
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
         public static Scene GetActiveScene() { return new Scene { name = active }; }
 
@@ -101,7 +103,7 @@ namespace UnityEngine.SceneManagement
             foreach (var root in Engine.objects.Where(o => o.transform.parent == null && !o.keep).ToList()) root.Kill();
             active = pending;
             pending = null;
-            sceneLoaded?.Invoke(GetActiveScene());
+            sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
         }
 
         internal static void Reset()
