@@ -36,22 +36,22 @@ public class AspectRatioLocker : MonoBehaviour
         float targetAspect = (float)TARGET_WIDTH / TARGET_HEIGHT;
         // Ratio of the window's aspect to 16:9, so 1 means an exact fit. Example: a 1920×1200
         // window gives 1.6/1.778 = 0.9, so the view is 90% tall with a 5% bar top and bottom.
-        float currentAspect = ((float)Screen.width / Screen.height) / targetAspect;
+        float scaleHeight = ((float)Screen.width / Screen.height) / targetAspect;
 
         Rect rect = cam.rect;
 
-        if (currentAspect < 1f)
+        if (scaleHeight < 1f)
         {
             // ウィンドウが縦長 → 上下に黒帯
             rect.width = 1f;
-            rect.height = currentAspect;
+            rect.height = scaleHeight;
             rect.x = 0f;
-            rect.y = (1f - currentAspect) / 2f;
+            rect.y = (1f - scaleHeight) / 2f;
         }
         else
         {
             // ウィンドウが横長 → 左右に黒帯
-            float scaleWidth = 1f / currentAspect;
+            float scaleWidth = 1f / scaleHeight;
             rect.width = scaleWidth;
             rect.height = 1f;
             // Centres the view horizontally. Example: a 2560×1080 window gives 2.37/1.78 = 1.33,
